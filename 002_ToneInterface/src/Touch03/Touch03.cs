@@ -133,6 +133,16 @@ namespace ToneInterface.Touch03
         }
 
         /// <summary>
+        /// Sends the recipe to the slot of its number; GetRecipe then gives this recipe.
+        /// </summary>
+        /// <param name="recipe">The recipe, with its number 0 to 3.</param>
+        public void SetRecipe(Touch03Recipe recipe)
+        {
+            comInterface.writeRecipe(recipe.Number, recipe.GetBytes());
+            mRecipes[recipe.Number] = recipe;
+        }
+
+        /// <summary>
         /// Receive the recipe from the Touch 03 device.
         /// </summary>
         /// <param name="number">The recipe number of the recipe to read.</param>

@@ -167,23 +167,23 @@ namespace ToneInterface.TouchE
             int idx = 0;
             int value;
 
-            // Every cell is filled with a fresh object first, so callers get a full 7 x 5 grid
-            // even when the device reply is rejected below.
+            // Every cell is filled first with a zero gain and its own six zero phase values, so
+            // callers get a full 7 x 5 grid even when the device reply is rejected below.
             TemperatureControlSetting[,] retVal = new TemperatureControlSetting[nFlowCompensationValues, nPressureCompensationValues];
             
             for (int f = 0; f < nFlowCompensationValues; f++)
             {
                 for(int p = 0; p < nPressureCompensationValues; p++)
                 {
-                    retVal[f, p] = new TemperatureControlSetting();
+                    retVal[f, p] = new TemperatureControlSetting { PhaseCompensationValues = (double[])phaseCompensationDefault.Clone() };
                 }
             }
 
             Parameter parameter = GetParameter(12);
 
             // Expected size is 7 * 5 * (6 * 4 + 4) = 980 bytes: per flow/pressure cell one 4-byte
-            // gain followed by six 4-byte phase values. On any other size the grid of
-            // default-constructed settings is returned and nothing is parsed.
+            // gain followed by six 4-byte phase values. On any other size the grid of zeros is
+            // returned and nothing is parsed.
             if (parameter.size != nFlowCompensationValues * nPressureCompensationValues * ((nPhaseValues * 4) + 4))
             {
                 return retVal;
@@ -205,8 +205,6 @@ namespace ToneInterface.TouchE
                     value |= ((int)parameter.value[idx++]) << 0;
                     retVal[f,p].FlowDiffGainValue = value / 1000.0;
 
-                    // PhaseCompensationValues must already hold at least nPhaseValues entries;
-                    // this loop writes into it but never allocates it.
                     for (int v = 0; v < nPhaseValues; v++)
                     {
                         value = 0;
