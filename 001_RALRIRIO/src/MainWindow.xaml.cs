@@ -562,6 +562,7 @@ namespace RALRIRIO
         //select a recipe file
         void SelectRecipe()
         {
+            newRecipeLoadedFromFile = false;
 
             // With loadExpertRecipeOnly set, an empty path is passed in place of the standard
             // folder.
@@ -584,12 +585,10 @@ namespace RALRIRIO
                 fileSelected = recipeSelection.FileSelected;
             }
 
-            // fileSelected keeps its value from earlier dialogs. A cancelled dialog therefore
-            // re-reads selectedRecipeFileName from the previous choice.
-            if (fileSelected == true)
-            {
-                readRecipeFromFile();
-            }
+            // After Back selectedRecipeFileName is empty, so the read leaves the placeholder
+            // lines and loads nothing. A dialog closed otherwise keeps selectedRecipeFileName, and
+            // the previous choice is read again.
+            readRecipeFromFile();
         }
 
     #region buttons set
@@ -605,20 +604,26 @@ namespace RALRIRIO
         {
             if (listBoxToneFound.SelectedItem != null)
             {
-                recipeSetActive = true;
-
                 //exist standard recipe files
                 SetSelection setSelection = new SetSelection(setsFolder);
 
                 setSelection.Owner = this;
                 setSelection.Topmost = true;
 
+                setSelected = false;
                 if (setSelection.ShowDialog() == true)
                 {
                     //mark that user selected a file
                     selectedSetFileName = setSelection.SelectedFileName;
                     setSelected = setSelection.FileSelected;
                 }
+
+                // Back chooses no set, and nothing is sent.
+                if (!setSelected)
+                {
+                    return;
+                }
+                recipeSetActive = true;
 
                 try
                 {
@@ -704,6 +709,8 @@ namespace RALRIRIO
 
                 // Cleared so a later read does not silently reuse the last file of the set.
                 selectedRecipeFileName = "";
+                // Later single-button sends store "undefined" again.
+                recipeSetActive = false;
             }
         }
 
@@ -2279,8 +2286,9 @@ namespace RALRIRIO
 
                         // Moving the bloom end shifts both later phases by the same number of
                         // seconds, so the pause after bloom keeps its length. Example: moving the
-                        // end from 11.25 s to 13.25 s moves both starts 2 s later.
+                        // end from 11.25 s to 13.25 s moves both starts and the pulse end 2 s later.
                         startTimePulse = startTimePulse + newX * maxDisplayTime / maximumAmountPixelsInX - endTimeBloom;
+                        endTimePulse = startTimePulse + pulseDuration;
                         startTimeDevelopmentPulse = startTimeDevelopmentPulse + newX * maxDisplayTime / maximumAmountPixelsInX - endTimeBloom;
                     }
 
@@ -2661,6 +2669,7 @@ namespace RALRIRIO
             // Reset at once so each request is applied only on this one redraw.
             volumeIncrease = 0;
             developmentPulseDuration = newDevelopmentPulseDuration;
+            endTimeDevelopmentPulse = startTimeDevelopmentPulse + developmentPulseDuration;
 
             // first development pulse
             lineStartDevelopmentPulseHorizontal.X1 = startTimeDevelopmentPulse * maximumAmountPixelsInX / maxDisplayTime;
@@ -3262,7 +3271,7 @@ namespace RALRIRIO
 
                 // recalculate flow to meet target
                 newDevelopmentPulseFlow =
-                    developmentPulseFlow + ((totalExtractionVolumeTarget - totalExtractionVolume) / newDevelopmentPulseduration / Convert.ToInt16(labelNumberOfDevelopmentPulses.Content));
+                    (developmentPulseDuration * developmentPulseFlow + (totalExtractionVolumeTarget - totalExtractionVolume) / Convert.ToInt16(labelNumberOfDevelopmentPulses.Content)) / newDevelopmentPulseduration;
 
 
                 // Example: a 3 s pulse at 5 g/s losing 10 g would need 1 s. Held at 3 s, the flow
@@ -3491,6 +3500,7 @@ namespace RALRIRIO
         {
             loadExpertRecipeOnly = true;
             SelectRecipe();
+            loadExpertRecipeOnly = false;
 
             //write values to dispay information  
 
