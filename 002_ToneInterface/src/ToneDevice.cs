@@ -215,7 +215,7 @@ namespace ToneInterface
 		/// <summary>
 		/// Reads count 4-byte signed values. A reply of another size gives zeros.
 		/// </summary>
-		private int[] ReceiveValues(int identifier, int count)
+		private protected int[] ReceiveValues(int identifier, int count)
 		{
 			int[] values = new int[count];
 			Parameter parameter = GetParameter(identifier);
@@ -231,7 +231,7 @@ namespace ToneInterface
 			return values;
 		}
 
-		private void SendValues(int identifier, params int[] values)
+		private protected void SendValues(int identifier, params int[] values)
 		{
 			Parameter parameter = new Parameter();
 			parameter.identifier = identifier;

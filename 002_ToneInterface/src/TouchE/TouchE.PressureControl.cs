@@ -37,53 +37,20 @@ namespace ToneInterface.TouchE
         private const int nPressureOffsetValues = 10;
 
         /// <summary>
-        /// Read the current pressure control setting.
+        /// Read the current pressure control setting: parameter 22, kp, ki and kd in thousandths,
+        /// then the ten offsets. A reply of another size gives zeros.
         /// </summary>
         private unsafe PressureControlSetting ReceivePressureControlSetting()
         {
-            int idx = 0;
-            int value;
+            int[] values = ReceiveValues(22, 3 + nPressureOffsetValues);
 
             PressureControlSetting retVal = new PressureControlSetting();
-
-            Parameter parameter = GetParameter(22);
-
-            // Expected size is (3 + 10) * 4 = 52 bytes: kp, ki and kd in thousandths, then the ten
-            // offsets. On any other size every value stays at zero.
-            if (parameter.size != (3 + nPressureOffsetValues) * 4)
-            {
-                return retVal;
-            }
-
-            value = 0;
-            value |= ((int)parameter.value[idx++]) << 24;
-            value |= ((int)parameter.value[idx++]) << 16;
-            value |= ((int)parameter.value[idx++]) << 8;
-            value |= ((int)parameter.value[idx++]) << 0;
-            retVal.kp = value / 1000.0;
-
-            value = 0;
-            value |= ((int)parameter.value[idx++]) << 24;
-            value |= ((int)parameter.value[idx++]) << 16;
-            value |= ((int)parameter.value[idx++]) << 8;
-            value |= ((int)parameter.value[idx++]) << 0;
-            retVal.ki = value / 1000.0;
-
-            value = 0;
-            value |= ((int)parameter.value[idx++]) << 24;
-            value |= ((int)parameter.value[idx++]) << 16;
-            value |= ((int)parameter.value[idx++]) << 8;
-            value |= ((int)parameter.value[idx++]) << 0;
-            retVal.kd = value / 1000.0;
-
+            retVal.kp = values[0] / 1000.0;
+            retVal.ki = values[1] / 1000.0;
+            retVal.kd = values[2] / 1000.0;
             for (int v = 0; v < nPressureOffsetValues; v++)
             {
-                value = 0;
-                value |= ((int)parameter.value[idx++]) << 24;
-                value |= ((int)parameter.value[idx++]) << 16;
-                value |= ((int)parameter.value[idx++]) << 8;
-                value |= ((int)parameter.value[idx++]) << 0;
-                retVal.offsetArr[v] = value;
+                retVal.offsetArr[v] = values[3 + v];
             }
 
             return retVal;
@@ -95,44 +62,18 @@ namespace ToneInterface.TouchE
         /// <param name="pressureControlSetting">The pressure control setting.</param>
         private unsafe void SendPressureControlSetting(PressureControlSetting pressureControlSetting)
         {
-            int idx = 0;
-            int value;
-            Parameter parameter = new Parameter();
-
-            parameter.identifier = 22;
-            parameter.size = (3 + nPressureOffsetValues) * 4;
-            parameter.value = new byte[parameter.size];
-
             // The gains are rounded to thousandths, so 1.013 reads back as 1.013. Order kp, ki, kd,
             // offsets must match ReceivePressureControlSetting.
-            value = (int)Math.Round(pressureControlSetting.kp * 1000);
-            parameter.value[idx++] = (byte)(value >> 24);
-            parameter.value[idx++] = (byte)(value >> 16);
-            parameter.value[idx++] = (byte)(value >> 8);
-            parameter.value[idx++] = (byte)(value >> 0);
-
-            value = (int)Math.Round(pressureControlSetting.ki * 1000);
-            parameter.value[idx++] = (byte)(value >> 24);
-            parameter.value[idx++] = (byte)(value >> 16);
-            parameter.value[idx++] = (byte)(value >> 8);
-            parameter.value[idx++] = (byte)(value >> 0);
-
-            value = (int)Math.Round(pressureControlSetting.kd * 1000);
-            parameter.value[idx++] = (byte)(value >> 24);
-            parameter.value[idx++] = (byte)(value >> 16);
-            parameter.value[idx++] = (byte)(value >> 8);
-            parameter.value[idx++] = (byte)(value >> 0);
-
+            int[] values = new int[3 + nPressureOffsetValues];
+            values[0] = (int)Math.Round(pressureControlSetting.kp * 1000);
+            values[1] = (int)Math.Round(pressureControlSetting.ki * 1000);
+            values[2] = (int)Math.Round(pressureControlSetting.kd * 1000);
             for (int v = 0; v < nPressureOffsetValues; v++)
             {
-                value = pressureControlSetting.offsetArr[v];
-                parameter.value[idx++] = (byte)(value >> 24);
-                parameter.value[idx++] = (byte)(value >> 16);
-                parameter.value[idx++] = (byte)(value >> 8);
-                parameter.value[idx++] = (byte)(value >> 0);
+                values[3 + v] = pressureControlSetting.offsetArr[v];
             }
 
-            SetParameter(parameter);
+            SendValues(22, values);
         }
     }
 }
