@@ -1,5 +1,6 @@
 using System;
 using System.Buffers.Binary;
+using System.Linq;
 using ToneBrewer;
 using ToneInterface;
 using ToneInterface.Touch03;
@@ -20,7 +21,8 @@ namespace ToneInterfaceTests
             try
             {
                 Touch03 tone = new Touch03("127.0.0.11");
-                Assert.Null(tone.GetRecipe(2));
+                Assert.All(Enumerable.Range(0, 4), slot => Assert.NotEmpty(tone.GetRecipe(slot).DataPoints));
+                Assert.NotEqual("coffee mild", tone.GetRecipe(2).Name);
 
                 Touch03Recipe recipe = new Touch03Recipe(3) { Number = 2, Name = "coffee mild", TimeStamp = "261213120000", VesselType = "flat", BeverageType = "coffee", Volume = 500 };
                 recipe.DataPoints[0] = new DataPoint { time = 112, flow = 80, temperature = 364, phase = "bloom" };
@@ -33,8 +35,8 @@ namespace ToneInterfaceTests
                 Touch03Recipe read = again.GetRecipe(2);
                 Assert.Equal((2, "coffee mild", "261213120000", "flat", "coffee", 500), (read.Number, read.Name, read.TimeStamp, read.VesselType, read.BeverageType, read.Volume));
                 Assert.Equal(recipe.DataPoints, read.DataPoints);
-                Assert.Null(again.GetRecipe(0));
                 Assert.Null(again.GetRecipe(4));
+                Assert.Null(new Touch03("127.0.0.99").GetRecipe(0));
             }
             finally
             {

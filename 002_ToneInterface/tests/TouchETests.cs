@@ -130,7 +130,7 @@ namespace ToneInterfaceTests
                 TouchE tone = new TouchE("127.0.0.24");
                 Assert.Equal(("tea mild", 300), (tone.GetRecipe(3).Name, tone.GetRecipe(3).Volume));
                 Assert.Equal(recipe.DataPoints, tone.GetRecipe(3).DataPoints);
-                Assert.Null(tone.GetRecipe(0));
+                Assert.Null(tone.GetRecipe(4));
             }
             finally
             {

@@ -46,11 +46,55 @@ namespace ToneBrewer
             this.address = IPAddress.Parse(address);
             manager = new IPEndPoint(IPAddress.Parse(managerAddress), AnnouncePort);
 
-            // A new brewer has only its name, serial number and versions (parameters 1 to 4).
+            // Of the parameters, a new brewer has its name, serial number and versions (1 to 4)
+            // and, further below, its flow correction (9).
             parameters[1] = Encoding.UTF8.GetBytes(name);
             parameters[2] = Encoding.UTF8.GetBytes(serialNumber);
             parameters[3] = Encoding.UTF8.GetBytes("1.0.0");
             parameters[4] = Encoding.UTF8.GetBytes("1.0.0");
+
+            // It comes with a coffee recipe on each of its four buttons and a flow correction of
+            // 1.000 (parameter 9, in thousandths).
+            string[] strengths = { "mild", "medium", "bold", "xbold" };
+            for (int n = 0; n < nRecipes; n++)
+            {
+                recipes[n] = RecipeBytes(n, "coffee " + strengths[n], 250 + 50 * n);
+            }
+            parameters[9] = new byte[4];
+            BinaryPrimitives.WriteInt32BigEndian(parameters[9], 1000);
+        }
+
+        /// <summary>
+        /// A recipe in the bytes a brewer keeps: number, name, time stamp, vessel type, beverage
+        /// type, volume in g, the count of data points, then per data point its time (0.1 s), flow
+        /// (0.1 g/s), temperature (K) and phase. Numbers are big-endian 32-bit values; a string is
+        /// its UTF-8 length as such a value, then its bytes.
+        /// </summary>
+        private static byte[] RecipeBytes(int number, string name, int volume)
+        {
+            List<byte> data = new List<byte>();
+            void Value(int value)
+            {
+                byte[] bytes = new byte[4];
+                BinaryPrimitives.WriteInt32BigEndian(bytes, value);
+                data.AddRange(bytes);
+            }
+            void Text(string value)
+            {
+                Value(Encoding.UTF8.GetByteCount(value));
+                data.AddRange(Encoding.UTF8.GetBytes(value));
+            }
+
+            Value(number);
+            Text(name);
+            Text(DateTime.Now.ToString("yyMMddHHmmss"));
+            Text("flat");
+            Text("coffee");
+            Value(volume);
+            Value(2);
+            Value(0); Value(80); Value(364); Text("bloom");
+            Value(300); Value(50); Value(362); Text("extraction");
+            return data.ToArray();
         }
 
         public void Start()
