@@ -387,7 +387,11 @@ namespace RALRIRIO
                         // Slot index on the brewer: 0 to 3 for buttons 1 to 4.
                         // ShowSetAndRecipeInWindow reads back the same indices.
                         recipeNumber = 0;
-                        SendRecipe();
+                        // The button keeps its recipe when the brewer did not take the new one.
+                        if (!SendRecipe())
+                        {
+                            return;
+                        }
 
                         // WPF treats a single underscore in button or label content as an
                         // access-key marker and hides it. Every displayed name therefore doubles
@@ -416,7 +420,10 @@ namespace RALRIRIO
                     if (newRecipeLoadedFromFile)
                     {
                         recipeNumber = 1;
-                        SendRecipe();
+                        if (!SendRecipe())
+                        {
+                            return;
+                        }
                         button2Tone.Content = ((firstLine + "\n" + secondLine + "\n" + thirdLine + "\n" + fourthLine)).Replace("_", "__");
                         buttonSetSelected.Content = ("_______________");
                         recipeSetActive = false;
@@ -437,7 +444,10 @@ namespace RALRIRIO
                     if (newRecipeLoadedFromFile)
                     {
                         recipeNumber = 2;
-                        SendRecipe();
+                        if (!SendRecipe())
+                        {
+                            return;
+                        }
                         button3Tone.Content = ((firstLine + "\n" + secondLine + "\n" + thirdLine + "\n" + fourthLine)).Replace("_", "__");
                         buttonSetSelected.Content = ("_______________");
                         recipeSetActive = false;
@@ -458,7 +468,10 @@ namespace RALRIRIO
                     if (newRecipeLoadedFromFile)
                     {
                         recipeNumber = 3;
-                        SendRecipe();
+                        if (!SendRecipe())
+                        {
+                            return;
+                        }
                         button4Tone.Content = ((firstLine + "\n" + secondLine + "\n" + thirdLine + "\n" + fourthLine)).Replace("_", "__");
                         buttonSetSelected.Content = ("_______________");
                         recipeSetActive = false;
@@ -467,9 +480,10 @@ namespace RALRIRIO
             }
         }
 
-        // send recipe to selected tone
-        void SendRecipe()
+        // send recipe to selected tone; true once the tone has taken the recipe
+        bool SendRecipe()
         {
+            bool recipeSent = false;
           
             try
             {
@@ -514,6 +528,7 @@ namespace RALRIRIO
                             {
                                 // send recipe to tone
                                 tone.SetRecipe(recipe);
+                                recipeSent = true;
 
                                 // save setname in tone state
                                 var state = tone.Set;
@@ -555,6 +570,7 @@ namespace RALRIRIO
             {
                 // invalid recipe for tone
             }
+            return recipeSent;
         }
     #endregion buttons tone
 
@@ -563,6 +579,8 @@ namespace RALRIRIO
         void SelectRecipe()
         {
             newRecipeLoadedFromFile = false;
+            // A dialog closed without a choice leaves no file to read.
+            selectedRecipeFileName = "";
 
             // With loadExpertRecipeOnly set, an empty path is passed in place of the standard
             // folder.
@@ -585,9 +603,8 @@ namespace RALRIRIO
                 fileSelected = recipeSelection.FileSelected;
             }
 
-            // After Back selectedRecipeFileName is empty, so the read leaves the placeholder
-            // lines and loads nothing. A dialog closed otherwise keeps selectedRecipeFileName, and
-            // the previous choice is read again.
+            // After Back or a cancelled dialog selectedRecipeFileName is empty, so the read leaves
+            // the placeholder lines and loads nothing.
             readRecipeFromFile();
         }
 
@@ -661,7 +678,8 @@ namespace RALRIRIO
 
                 // From here on, each slot is read from file and sent in turn. Every
                 // readRecipeFromFile overwrites the shared recipe fields, so each read must be
-                // followed directly by its own SendRecipe.
+                // followed directly by its own SendRecipe. A slot whose file is missing, or that
+                // the brewer does not take, keeps its button as it was.
                 buttonSetSelected.Content = (selectedSetName);
 
                 //recipe1
@@ -670,9 +688,10 @@ namespace RALRIRIO
                 readRecipeFromFile();
 
                 recipeNumber = 0;
-                SendRecipe();
-
-                button1Tone.Content = ((firstLine + "\n" + secondLine + "\n" + thirdLine + "\n" + fourthLine)).Replace("_", "__");
+                if (newRecipeLoadedFromFile && SendRecipe())
+                {
+                    button1Tone.Content = ((firstLine + "\n" + secondLine + "\n" + thirdLine + "\n" + fourthLine)).Replace("_", "__");
+                }
 
 
                 //recipe2
@@ -681,9 +700,10 @@ namespace RALRIRIO
                 readRecipeFromFile();
 
                 recipeNumber = 1;
-                SendRecipe();
-
-                button2Tone.Content = ((firstLine + "\n" + secondLine + "\n" + thirdLine + "\n" + fourthLine)).Replace("_", "__");
+                if (newRecipeLoadedFromFile && SendRecipe())
+                {
+                    button2Tone.Content = ((firstLine + "\n" + secondLine + "\n" + thirdLine + "\n" + fourthLine)).Replace("_", "__");
+                }
 
 
                 //recipe3
@@ -692,9 +712,10 @@ namespace RALRIRIO
                 readRecipeFromFile();
 
                 recipeNumber = 2;
-                SendRecipe();
-
-                button3Tone.Content = ((firstLine + "\n" + secondLine + "\n" + thirdLine + "\n" + fourthLine)).Replace("_", "__");
+                if (newRecipeLoadedFromFile && SendRecipe())
+                {
+                    button3Tone.Content = ((firstLine + "\n" + secondLine + "\n" + thirdLine + "\n" + fourthLine)).Replace("_", "__");
+                }
 
 
                 //recipe4
@@ -703,9 +724,10 @@ namespace RALRIRIO
                 readRecipeFromFile();
 
                 recipeNumber = 3;
-                SendRecipe();
-
-                button4Tone.Content = ((firstLine + "\n" + secondLine + "\n" + thirdLine + "\n" + fourthLine)).Replace("_", "__");
+                if (newRecipeLoadedFromFile && SendRecipe())
+                {
+                    button4Tone.Content = ((firstLine + "\n" + secondLine + "\n" + thirdLine + "\n" + fourthLine)).Replace("_", "__");
+                }
 
                 // Cleared so a later read does not silently reuse the last file of the set.
                 selectedRecipeFileName = "";
@@ -3802,7 +3824,7 @@ namespace RALRIRIO
         private void ServiceParameterSavingTimer(object sender, EventArgs e)
         {
             // Runs once per arming, or directly before the selection changes. The pending flag is
-            // cleared first, so a second call does nothing until another edit.
+            // cleared first, so a second call does nothing until another edit or a failed write.
             serviceParameterSavingTimer.Stop();
             newServiceDataForSaving = false;
             try 
@@ -3871,7 +3893,8 @@ namespace RALRIRIO
             }
             catch(Exception ex)
             {
-
+                // The edits stay pending, so the next save before the selection moves tries again.
+                newServiceDataForSaving = true;
             }
         }
 
