@@ -3322,7 +3322,7 @@ namespace RALRIRIO
         #region standard recipe read and save to file
         private void SaveRecipe_Click(object sender, RoutedEventArgs e)
         {
-            bool validToSsBuSk = false;
+            bool validRecipe = false;
 
 
 
@@ -3337,10 +3337,10 @@ namespace RALRIRIO
 
             if (expertSaveWindow.ShowDialog() == true)
             {
-                validToSsBuSk = expertSaveWindow.ValidRecipe;
+                validRecipe = expertSaveWindow.ValidRecipe;
             }
 
-            if (validToSsBuSk)
+            if (validRecipe)
             {
                 //finish current setup
                 recipeName = expertSaveWindow.RecipeDescription;
@@ -3370,7 +3370,7 @@ namespace RALRIRIO
                 {
                     int number = 1;
 
-                    while (File.Exists(expertRecipeFolder  + "\\" + fileName + "_"  + number.ToString( )) && validToSsBuSk)
+                    while (File.Exists(expertRecipeFolder  + "\\" + fileName + "_"  + number.ToString( )) && validRecipe)
                     {
                         number++;
                     }
