@@ -493,12 +493,10 @@ namespace RALRIRIO
 
                 recipe.Number = recipeNumber;
                     recipe.Name = recipeName;
-                    DateTime localDate = DateTime.Now;
                     // Twelve digits, from two-digit year down to seconds, in local time.
-                    var Date = localDate.ToString("yyMMddHHmmss");
-                    recipe.TimeStamp = Date;
-                    recipe.VesselType = recipeVessel as string;
-                    recipe.BeverageType = beverageType as string;
+                    recipe.TimeStamp = DateTime.Now.ToString("yyMMddHHmmss");
+                    recipe.VesselType = recipeVessel;
+                    recipe.BeverageType = beverageType;
                     // Convert.ToInt32 on a double rounds to the nearest integer, with halves going
                     // to the even value.
                     recipe.Volume = System.Convert.ToInt32(totalExtractionVolumeTarget);
@@ -532,9 +530,7 @@ namespace RALRIRIO
 
                                 // save setname in tone state
                                 var state = tone.Set;
-                                DateTime localDate2 = DateTime.Now;
-                                var Date2 = localDate2.ToString("yyMMddHHmmss");
-                                state.timeStamp = Date2 as string;
+                                state.timeStamp = DateTime.Now.ToString("yyMMddHHmmss");
 
                                 // Only set loading turns recipeSetActive on. Single-button sends
                                 // write "undefined" as the set name.
@@ -798,10 +794,10 @@ namespace RALRIRIO
                                         var dataPoints = recipeRead.DataPoints;
                                         if (recipeRead.BeverageType == "coffee")
                                         {
-                                            if (index == 0) { button1Tone.Content = (recipeRead.Name as string + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + recipeRead.VesselType + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
-                                            if (index == 1) { button2Tone.Content = (recipeRead.Name as string + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + recipeRead.VesselType + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
-                                            if (index == 2) { button3Tone.Content = (recipeRead.Name as string + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + recipeRead.VesselType + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
-                                            if (index == 3) { button4Tone.Content = (recipeRead.Name as string + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + recipeRead.VesselType + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
+                                            if (index == 0) { button1Tone.Content = (recipeRead.Name + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + recipeRead.VesselType + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
+                                            if (index == 1) { button2Tone.Content = (recipeRead.Name + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + recipeRead.VesselType + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
+                                            if (index == 2) { button3Tone.Content = (recipeRead.Name + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + recipeRead.VesselType + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
+                                            if (index == 3) { button4Tone.Content = (recipeRead.Name + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + recipeRead.VesselType + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
 
                                         }
                                         else
@@ -809,10 +805,10 @@ namespace RALRIRIO
                                             // Tea buttons show the first data point's temperature
                                             // in place of a vessel. The brewer stores kelvin, so
                                             // 273 is subtracted: 353 shows as 80 °C.
-                                            if (index == 0) { button1Tone.Content = (recipeRead.Name as string + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + (dataPoints[0].temperature - 273).ToString() + " °C" + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
-                                            if (index == 1) { button2Tone.Content = (recipeRead.Name as string + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + (dataPoints[0].temperature - 273).ToString() + " °C" + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
-                                            if (index == 2) { button3Tone.Content = (recipeRead.Name as string + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + (dataPoints[0].temperature - 273).ToString() + " °C" + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
-                                            if (index == 3) { button4Tone.Content = (recipeRead.Name as string + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + (dataPoints[0].temperature - 273).ToString() + " °C" + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
+                                            if (index == 0) { button1Tone.Content = (recipeRead.Name + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + (dataPoints[0].temperature - 273).ToString() + " °C" + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
+                                            if (index == 1) { button2Tone.Content = (recipeRead.Name + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + (dataPoints[0].temperature - 273).ToString() + " °C" + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
+                                            if (index == 2) { button3Tone.Content = (recipeRead.Name + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + (dataPoints[0].temperature - 273).ToString() + " °C" + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
+                                            if (index == 3) { button4Tone.Content = (recipeRead.Name + "\n" + recipeRead.Volume.ToString() + " g" + "\n" + (dataPoints[0].temperature - 273).ToString() + " °C" + "\n" + recipeRead.BeverageType).Replace("_", "__"); }
 
                                         }
                                     }
@@ -829,7 +825,7 @@ namespace RALRIRIO
                                     {
                                         var toneState = tone.Set;
                                         // for setservice
-                                        buttonSetSelected.Content = toneState.name as string;
+                                        buttonSetSelected.Content = toneState.name;
                                         labelSerialNumber.Content = tone.SerialNumber;
                                         labelSoftwareVersion.Content = tone.SoftwareVersion;
                                         labelBootloaderVersion.Content = tone.BootloaderVersion;
@@ -4019,8 +4015,6 @@ namespace RALRIRIO
 
                 foreach (var tone in tone03List)
                 {
-                    string selectedTone = System.Convert.ToString(listBoxToneFound.SelectedItem);
-
                     // List items hold the plain brewer names, so no underscore conversion is
                     // needed here.
                     if (tone.Name == System.Convert.ToString(listBoxToneFound.SelectedItem))
@@ -4144,7 +4138,6 @@ namespace RALRIRIO
 
                     {
                         listBoxToneFound.SelectedIndex = i;
-                        string calculate = listBoxToneFound.SelectedItem.ToString();
                         break;
                     }
                     else 
