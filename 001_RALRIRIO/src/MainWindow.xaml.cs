@@ -129,7 +129,7 @@ namespace RALRIRIO
         //Ellipse objects climer
         public const int objectRadiusEllipse = 80;
         // square of the distance within which the mouse hits an ellipse
-        public const int over_dist_squared = 80 * 80;
+        public const int over_dist_squared = objectRadiusEllipse * objectRadiusEllipse;
 
         // Values apply for both bloom, pulses and development
         private double endTimeBloom = 21.95;
@@ -218,8 +218,8 @@ namespace RALRIRIO
         double maximumAmountPixelsInX = 1640;
         double maxDisplayFlow = 8;
         /// <summary>
-        /// The flow axis uses fixed numbers elsewhere: y = 600 - flow * 62.5. So 0 g/s sits at y
-        /// 600 and 8 g/s at y 100 (500 px for 8 g/s).
+        /// Flow axis: y = maximumAmountPixelsInY - flow * 62.5. So 0 g/s sits at y 600 and
+        /// maxDisplayFlow, 8 g/s, at y 100 (500 px for 8 g/s).
         /// </summary>
         double maximumAmountPixelsInY = 600;
 
@@ -2251,18 +2251,18 @@ namespace RALRIRIO
                     // 12.19 s, which becomes 12 s and moves back to 98.4 px. Casting to int
                     // truncates toward zero.
                     int timeSteps = (int)(newX * maxDisplayTime / maximumAmountPixelsInX);
-                    int flowSteps = (int)((newY - 100) * 8 / 500);
+                    int flowSteps = (int)((newY - 100) * maxDisplayFlow / 500);
                     newX = timeSteps * maximumAmountPixelsInX / maxDisplayTime;
-                    newY = flowSteps * 500.0 / 8.0 + 100;
+                    newY = flowSteps * 500.0 / maxDisplayFlow + 100;
                 }
                 else
                 {
                     // Snaps to tenths. x = 100 px gives 121 steps = 12.1 s, and y = 300 px gives
                     // 32 steps below the 8 g/s line, which is 4.8 g/s.
                     int timeSteps = (int)(newX * maxDisplayTime / maximumAmountPixelsInX * 10);
-                    int flowSteps = (int)((newY - 100) * 8 / 500 * 10);
+                    int flowSteps = (int)((newY - 100) * maxDisplayFlow / 500 * 10);
                     newX = timeSteps * maximumAmountPixelsInX / maxDisplayTime / 10;
-                    newY = flowSteps * 500.0 / 8.0 / 10 + 100;
+                    newY = flowSteps * 500.0 / maxDisplayFlow / 10 + 100;
                 }
 
                 // limit flow between maximum and minimum
@@ -2294,11 +2294,11 @@ namespace RALRIRIO
                         // 97.6 g, compared with the current volumeBloom. If the development pulses
                         // cannot give up that much, the marker snaps back to the current bloom end
                         // and flow.
-                        volumeIncrease = newX * maxDisplayTime / maximumAmountPixelsInX * (600 - newY) / 62.5 - volumeBloom;
+                        volumeIncrease = newX * maxDisplayTime / maximumAmountPixelsInX * (maximumAmountPixelsInY - newY) / 62.5 - volumeBloom;
                         if (potentialReductionVolume < volumeIncrease)
                         {
                             newX = endTimeBloom * maximumAmountPixelsInX / maxDisplayTime;
-                            newY = 600 - bloomFlow * 62.5;
+                            newY = maximumAmountPixelsInY - bloomFlow * 62.5;
                             volumeIncrease = 0;
                         }
 
@@ -2334,11 +2334,11 @@ namespace RALRIRIO
 
                         // A change to one pulse repeats in every pulse, so the volume change is
                         // multiplied by the pulse count from the label.
-                        volumeIncrease = ((newX * maxDisplayTime / maximumAmountPixelsInX - startTimePulse) * (600 - newY) / 62.5 - volumeOnePulse) * Convert.ToInt32(labelNumberOfPulses.Content);
+                        volumeIncrease = ((newX * maxDisplayTime / maximumAmountPixelsInX - startTimePulse) * (maximumAmountPixelsInY - newY) / 62.5 - volumeOnePulse) * Convert.ToInt32(labelNumberOfPulses.Content);
                         if (potentialReductionVolume < volumeIncrease)
                         {
                             newX = endTimePulse * maximumAmountPixelsInX / maxDisplayTime;
-                            newY = 600 - pulseFlow * 62.5;
+                            newY = maximumAmountPixelsInY - pulseFlow * 62.5;
                             volumeIncrease = 0;
                         }
 
@@ -2389,7 +2389,7 @@ namespace RALRIRIO
                     if (SelectedEllipse.Name == "ellipseEndDevelopmentPulse")
                     {
                         // keep the volume of one development pulse
-                        newX = (startTimeDevelopmentPulse + volumeOneDevelopmentPulse / ((600 - newY) / 62.5)) * maximumAmountPixelsInX / maxDisplayTime;
+                        newX = (startTimeDevelopmentPulse + volumeOneDevelopmentPulse / ((maximumAmountPixelsInY - newY) / 62.5)) * maximumAmountPixelsInX / maxDisplayTime;
                         if (newX < (startTimeDevelopmentPulse + minimumPulseDuration) * maximumAmountPixelsInX / maxDisplayTime)
                         {
                             newX = (startTimeDevelopmentPulse + minimumPulseDuration) * maximumAmountPixelsInX / maxDisplayTime;
@@ -2406,7 +2406,7 @@ namespace RALRIRIO
 
                         // Recomputing y after the clamps keeps the pulse volume exact. Example:
                         // 205 g over 25.625 s is 8 g/s, which is y 100.
-                        newY = 600 - volumeOneDevelopmentPulse / (newX * maxDisplayTime / maximumAmountPixelsInX - startTimeDevelopmentPulse) * 62.5;
+                        newY = maximumAmountPixelsInY - volumeOneDevelopmentPulse / (newX * maxDisplayTime / maximumAmountPixelsInX - startTimeDevelopmentPulse) * 62.5;
                     }
 
                     if (SelectedEllipse.Name == "ellipseDevelopmentPulseDelay")
@@ -2451,7 +2451,7 @@ namespace RALRIRIO
                 labelPhaseVolume.Visibility = Visibility.Visible;
 
                 // Converts canvas y back into g/s: (600 − y) / 62.5. Example: y 300 gives 4.8 g/s.
-                flow = (600 - newY) / 62.5;
+                flow = (maximumAmountPixelsInY - newY) / 62.5;
                 labelFlow.Content = flow.ToString("0.0") + " g/s";
 
                 // store the new values in the recipe
@@ -2609,39 +2609,39 @@ namespace RALRIRIO
             // The end and delay markers of the first pulse are placed from the timing fields, not
             // from the mouse. This snaps them back onto the recipe after every change.
             Canvas.SetLeft(ellipseEndPulse, (startTimePulse + pulseDuration) / maxDisplayTime * maximumAmountPixelsInX);
-            Canvas.SetTop(ellipseEndPulse, 600 - pulseFlow * 62.5);
+            Canvas.SetTop(ellipseEndPulse, maximumAmountPixelsInY - pulseFlow * 62.5);
             Canvas.SetLeft(ellipsePulseDelay, (startTimePulse + pulseDuration + pulseDelay) / maxDisplayTime * maximumAmountPixelsInX);
 
             // bloom phase
             Canvas.SetLeft(ellipseBloomEnd, endTimeBloom * maximumAmountPixelsInX / maxDisplayTime);
             // Same flow mapping as the drag code: 4.8 g/s lies at y 600 − 300 = 300.
-            Canvas.SetTop(ellipseBloomEnd, 600 - bloomFlow * 62.5);
+            Canvas.SetTop(ellipseBloomEnd, maximumAmountPixelsInY - bloomFlow * 62.5);
 
             lineBloomHorizontal.X1 = 0;
-            lineBloomHorizontal.Y1 = 600 - bloomFlow * 62.5;
+            lineBloomHorizontal.Y1 = maximumAmountPixelsInY - bloomFlow * 62.5;
             lineBloomHorizontal.X2 = endTimeBloom * maximumAmountPixelsInX / maxDisplayTime;
-            lineBloomHorizontal.Y2 = 600 - bloomFlow * 62.5;
+            lineBloomHorizontal.Y2 = maximumAmountPixelsInY - bloomFlow * 62.5;
 
             lineBloomVertical.X1 = endTimeBloom * maximumAmountPixelsInX / maxDisplayTime;
-            lineBloomVertical.Y1 = 600 - bloomFlow * 62.5;
+            lineBloomVertical.Y1 = maximumAmountPixelsInY - bloomFlow * 62.5;
             lineBloomVertical.X2 = endTimeBloom * maximumAmountPixelsInX / maxDisplayTime;
-            lineBloomVertical.Y2 = 600;
+            lineBloomVertical.Y2 = maximumAmountPixelsInY;
 
             // first turbulence pulse
             lineStartPulseHorizontal.X1 = startTimePulse * maximumAmountPixelsInX / maxDisplayTime;
             lineStartPulseHorizontal.X2 = startTimePulse * maximumAmountPixelsInX / maxDisplayTime + pulseDuration * maximumAmountPixelsInX / maxDisplayTime;
-            lineStartPulseHorizontal.Y1 = 600 - pulseFlow * 62.5;
-            lineStartPulseHorizontal.Y2 = 600 - pulseFlow * 62.5;
+            lineStartPulseHorizontal.Y1 = maximumAmountPixelsInY - pulseFlow * 62.5;
+            lineStartPulseHorizontal.Y2 = maximumAmountPixelsInY - pulseFlow * 62.5;
 
             lineStartPulseVertical.X1 = startTimePulse * maximumAmountPixelsInX / maxDisplayTime;
             lineStartPulseVertical.X2 = startTimePulse * maximumAmountPixelsInX / maxDisplayTime;
-            lineStartPulseVertical.Y1 = 600 - pulseFlow * 62.5;
-            lineStartPulseVertical.Y2 = 600;
+            lineStartPulseVertical.Y1 = maximumAmountPixelsInY - pulseFlow * 62.5;
+            lineStartPulseVertical.Y2 = maximumAmountPixelsInY;
 
             lineEndPulseVertical.X1 = startTimePulse * maximumAmountPixelsInX / maxDisplayTime + pulseDuration * maximumAmountPixelsInX / maxDisplayTime;
             lineEndPulseVertical.X2 = startTimePulse * maximumAmountPixelsInX / maxDisplayTime + pulseDuration * maximumAmountPixelsInX / maxDisplayTime;
-            lineEndPulseVertical.Y1 = 600 - pulseFlow * 62.5;
-            lineEndPulseVertical.Y2 = 600;
+            lineEndPulseVertical.Y1 = maximumAmountPixelsInY - pulseFlow * 62.5;
+            lineEndPulseVertical.Y2 = maximumAmountPixelsInY;
 
             // keep the turbulence controls next to the pulses
             double pulseControlsLeft = startTimePulse * maximumAmountPixelsInX / maxDisplayTime + 20;
@@ -2692,18 +2692,18 @@ namespace RALRIRIO
             // first development pulse
             lineStartDevelopmentPulseHorizontal.X1 = startTimeDevelopmentPulse * maximumAmountPixelsInX / maxDisplayTime;
             lineStartDevelopmentPulseHorizontal.X2 = startTimeDevelopmentPulse * maximumAmountPixelsInX / maxDisplayTime + developmentPulseDuration * maximumAmountPixelsInX / maxDisplayTime;
-            lineStartDevelopmentPulseHorizontal.Y1 = 600 - developmentPulseFlow * 62.5;
-            lineStartDevelopmentPulseHorizontal.Y2 = 600 - developmentPulseFlow * 62.5;
+            lineStartDevelopmentPulseHorizontal.Y1 = maximumAmountPixelsInY - developmentPulseFlow * 62.5;
+            lineStartDevelopmentPulseHorizontal.Y2 = maximumAmountPixelsInY - developmentPulseFlow * 62.5;
 
             lineStartDevelopmentPulseVertical.X1 = startTimeDevelopmentPulse * maximumAmountPixelsInX / maxDisplayTime;
             lineStartDevelopmentPulseVertical.X2 = startTimeDevelopmentPulse * maximumAmountPixelsInX / maxDisplayTime;
-            lineStartDevelopmentPulseVertical.Y1 = 600 - developmentPulseFlow * 62.5;
-            lineStartDevelopmentPulseVertical.Y2 = 600;
+            lineStartDevelopmentPulseVertical.Y1 = maximumAmountPixelsInY - developmentPulseFlow * 62.5;
+            lineStartDevelopmentPulseVertical.Y2 = maximumAmountPixelsInY;
 
             lineEndDevelopmentPulseVertical.X1 = startTimeDevelopmentPulse * maximumAmountPixelsInX / maxDisplayTime + developmentPulseDuration * maximumAmountPixelsInX / maxDisplayTime;
             lineEndDevelopmentPulseVertical.X2 = startTimeDevelopmentPulse * maximumAmountPixelsInX / maxDisplayTime + developmentPulseDuration * maximumAmountPixelsInX / maxDisplayTime;
-            lineEndDevelopmentPulseVertical.Y1 = 600 - developmentPulseFlow * 62.5;
-            lineEndDevelopmentPulseVertical.Y2 = 600;
+            lineEndDevelopmentPulseVertical.Y1 = maximumAmountPixelsInY - developmentPulseFlow * 62.5;
+            lineEndDevelopmentPulseVertical.Y2 = maximumAmountPixelsInY;
 
             // keep the development controls next to the pulses
             double developmentControlsLeft = startTimeDevelopmentPulse * maximumAmountPixelsInX / maxDisplayTime + 20;
@@ -2753,28 +2753,28 @@ namespace RALRIRIO
                 // repeat needs two vertical lines and one top line.
                 pulseLines1.X1 = (startTimePulse + pulseDuration * pulse + pulseDelay * pulse) / maxDisplayTime * maximumAmountPixelsInX;
                 pulseLines1.X2 = (startTimePulse + pulseDuration * pulse + pulseDelay * pulse) / maxDisplayTime * maximumAmountPixelsInX;
-                pulseLines1.Y1 = 600;
-                pulseLines1.Y2 = 600 - pulseFlow * 62.5;
+                pulseLines1.Y1 = maximumAmountPixelsInY;
+                pulseLines1.Y2 = maximumAmountPixelsInY - pulseFlow * 62.5;
                 pulseLines1.Uid = "pulseLine";
                 canDrawing.Children.Add(pulseLines1);
 
                 pulseLines2.X1 = (startTimePulse + pulseDuration * (pulse + 1) + pulseDelay * pulse) / maxDisplayTime * maximumAmountPixelsInX;
                 pulseLines2.X2 = (startTimePulse + pulseDuration * (pulse + 1) + pulseDelay * pulse) / maxDisplayTime * maximumAmountPixelsInX;
-                pulseLines2.Y1 = 600;
-                pulseLines2.Y2 = 600 - pulseFlow * 62.5;
+                pulseLines2.Y1 = maximumAmountPixelsInY;
+                pulseLines2.Y2 = maximumAmountPixelsInY - pulseFlow * 62.5;
                 pulseLines2.Uid = "pulseLine";
                 canDrawing.Children.Add(pulseLines2);
 
                 pulseLines3.X1 = (startTimePulse + pulseDuration * pulse + pulseDelay * pulse) / maxDisplayTime * maximumAmountPixelsInX;
                 pulseLines3.X2 = (startTimePulse + pulseDuration * (pulse + 1) + pulseDelay * pulse) / maxDisplayTime * maximumAmountPixelsInX;
-                pulseLines3.Y1 = 600 - pulseFlow * 62.5;
-                pulseLines3.Y2 = 600 - pulseFlow * 62.5;
+                pulseLines3.Y1 = maximumAmountPixelsInY - pulseFlow * 62.5;
+                pulseLines3.Y2 = maximumAmountPixelsInY - pulseFlow * 62.5;
                 pulseLines3.Uid = "pulseLine";
                 canDrawing.Children.Add(pulseLines3);
             }
 
             Canvas.SetLeft(ellipseEndDevelopmentPulse, (startTimeDevelopmentPulse + developmentPulseDuration) / maxDisplayTime * maximumAmountPixelsInX);
-            Canvas.SetTop(ellipseEndDevelopmentPulse, 600 - developmentPulseFlow * 62.5);
+            Canvas.SetTop(ellipseEndDevelopmentPulse, maximumAmountPixelsInY - developmentPulseFlow * 62.5);
             // The development repeats use the same formula, based on the development start,
             // duration and delay.
             Canvas.SetLeft(ellipseDevelopmentPulseDelay, (startTimeDevelopmentPulse + developmentPulseDuration + developmentPulseDelay) / maxDisplayTime * maximumAmountPixelsInX);
@@ -2791,22 +2791,22 @@ namespace RALRIRIO
 
                 pulseLines1.X1 = (startTimeDevelopmentPulse + developmentPulseDuration * pulse + developmentPulseDelay * pulse) / maxDisplayTime * maximumAmountPixelsInX;
                 pulseLines1.X2 = (startTimeDevelopmentPulse + developmentPulseDuration * pulse + developmentPulseDelay * pulse) / maxDisplayTime * maximumAmountPixelsInX;
-                pulseLines1.Y1 = 600;
-                pulseLines1.Y2 = 600 - developmentPulseFlow * 62.5;
+                pulseLines1.Y1 = maximumAmountPixelsInY;
+                pulseLines1.Y2 = maximumAmountPixelsInY - developmentPulseFlow * 62.5;
                 pulseLines1.Uid = "pulseLine";
                 canDrawing.Children.Add(pulseLines1);
 
                 pulseLines2.X1 = (startTimeDevelopmentPulse + developmentPulseDuration * (pulse + 1) + developmentPulseDelay * pulse) / maxDisplayTime * maximumAmountPixelsInX;
                 pulseLines2.X2 = (startTimeDevelopmentPulse + developmentPulseDuration * (pulse + 1) + developmentPulseDelay * pulse) / maxDisplayTime * maximumAmountPixelsInX;
-                pulseLines2.Y1 = 600;
-                pulseLines2.Y2 = 600 - developmentPulseFlow * 62.5;
+                pulseLines2.Y1 = maximumAmountPixelsInY;
+                pulseLines2.Y2 = maximumAmountPixelsInY - developmentPulseFlow * 62.5;
                 pulseLines2.Uid = "pulseLine";
                 canDrawing.Children.Add(pulseLines2);
 
                 pulseLines3.X1 = (startTimeDevelopmentPulse + developmentPulseDuration * pulse + developmentPulseDelay * pulse) / maxDisplayTime * maximumAmountPixelsInX;
                 pulseLines3.X2 = (startTimeDevelopmentPulse + developmentPulseDuration * (pulse + 1) + developmentPulseDelay * pulse) / maxDisplayTime * maximumAmountPixelsInX;
-                pulseLines3.Y1 = 600 - developmentPulseFlow * 62.5;
-                pulseLines3.Y2 = 600 - developmentPulseFlow * 62.5;
+                pulseLines3.Y1 = maximumAmountPixelsInY - developmentPulseFlow * 62.5;
+                pulseLines3.Y2 = maximumAmountPixelsInY - developmentPulseFlow * 62.5;
                 pulseLines3.Uid = "pulseLine";
                 canDrawing.Children.Add(pulseLines3);
             }
